@@ -57,6 +57,63 @@ namespace RadioHubTrayApp.Tests
             Assert.Contains("Exception (Wildcard): Application.ThreadException: System.InvalidOperationException: Paint failed", log);
         }
 
+        [Fact]
+        public void Log_OpensTodaysFileInNotepad_OrSaysThatItDoesNotExist()
+        {
+            var logItem = new ContextMenus().Create().Items[0];
+            File.Delete(LogFile);
+            Assert.Equal("NLog file target does not exist: " + LogFile, ClickForMessage(logItem));
+
+            LogManager.GetCurrentClassLogger().Info("Something to read");
+            var notepad = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, "notepad.exe");
+            File.WriteAllText(notepad, "#!/bin/sh\necho \"$1\" > \"$0.tmp\" && mv \"$0.tmp\" \"$0.opened\"\n");
+            Process.Start("chmod", "+x " + notepad).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", Path.GetDirectoryName(notepad) + ":" + Environment.GetEnvironmentVariable("PATH"));
+
+            Assert.Null(ClickForMessage(logItem));
+            for (var i = 0; i < 50 && !File.Exists(notepad + ".opened"); i++)
+            {
+                Thread.Sleep(200);
+            }
+
+            Assert.Equal(LogFile + "\n", File.ReadAllText(notepad + ".opened"));
+        }
+
+        [Fact]
+        public void About_ShowsTheExeItsVersionAndItsTimes()
+        {
+            var text = ClickForMessage(new ContextMenus().Create().Items[1]);
+
+            var time = @"\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{7}[+-]\d\d:\d\d";
+            var exe = Regex.Escape(typeof(Program).Assembly.Location);
+            Assert.Matches($"^File: {exe}\nVersion: 1\\.0\\.0\\.0\nCreated: {time}\nEdited: {time}$", text);
+        }
+
+        [Fact]
+        public void Exit_EndsTheMessageLoop()
+        {
+            var exitItem = new ContextMenus().Create().Items[2];
+            var ticks = 0;
+            var timer = new Timer { Interval = 500 };
+            // The second tick ends a loop that the click did not end.
+            timer.Tick += (sender, e) =>
+            {
+                if (ticks++ == 0)
+                {
+                    exitItem.PerformClick();
+                }
+                else
+                {
+                    Application.Exit();
+                }
+            };
+            timer.Start();
+            Application.Run();
+            timer.Dispose();
+
+            Assert.Equal(1, ticks);
+        }
+
         /// <summary>
         /// Runs the exe's entry point as its users start it, in a domain of its own that reads the
         /// given configuration file. A Windows Forms timer does the user's part on its first tick
@@ -123,6 +180,26 @@ namespace RadioHubTrayApp.Tests
             var form = new Form();
             form.Paint += (sender, e) => throw new InvalidOperationException("Paint failed");
             form.Show();
+        }
+
+        /// <summary>
+        /// Clicks the item and returns the text of the message box that it shows, closing the box;
+        /// null when it shows none.
+        /// </summary>
+        private static string ClickForMessage(ToolStripItem item)
+        {
+            string text = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().Last();
+                text = (string) box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.Close();
+            };
+            timer.Start();
+            item.PerformClick();
+            timer.Dispose();
+            return text;
         }
 
         private static string ReadLog()
