@@ -20,9 +20,10 @@ namespace RadioHubTrayApp
         {
             var pid = Process.GetCurrentProcess().Id;
             _icon.Icon = Properties.Resources.SystemTrayApp;
-            // NotifyIcon rejects tooltip text longer than 63 characters, so a long service URL
-            // makes this assignment throw.
-            _icon.Text = $"Radio Hub Server ({text}) [pid: {pid}]";
+            // NotifyIcon rejects tooltip text longer than 63 characters, so the text is cut to
+            // its first 63.
+            var tip = $"Radio Hub Server ({text}) [pid: {pid}]";
+            _icon.Text = tip.Length > 63 ? tip.Substring(0, 63) : tip;
             _icon.Visible = true;
             _icon.ContextMenuStrip = new ContextMenus().Create();
         }

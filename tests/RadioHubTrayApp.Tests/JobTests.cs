@@ -114,6 +114,15 @@ namespace RadioHubTrayApp.Tests
             Assert.Equal(1, ticks);
         }
 
+        [Fact]
+        public void Display_TakesAServiceUrlTooLongForTheTooltip()
+        {
+            using (var icon = new RadioHubIcon())
+            {
+                icon.Display("http://localhost:4321/RadioHubWithAVeryLongPathName/AndMore");
+            }
+        }
+
         /// <summary>
         /// Runs the exe's entry point as its users start it, in a domain of its own that reads the
         /// given configuration file. A Windows Forms timer does the user's part on its first tick
