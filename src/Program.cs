@@ -33,8 +33,7 @@ namespace RadioHubTrayApp
         {
             LogStartup();
 
-            // Stays empty if reading the configuration fails, so the tray tooltip then shows empty
-            // brackets.
+            // Set from the configuration below; the program ends there if reading it fails.
             var baseAddress = "";
 
             // Register wildcard exceptions handler
@@ -80,6 +79,8 @@ namespace RadioHubTrayApp
                 logger.Error("Exception (RunProgram): " + exc);
                 logger.Error("Did you forget to reserve the URL for non-administrator accounts? Try netsh http add urlacl url=http://+:4321/RadioHub user=BUILTIN\\Users");
                 Application.Exit();
+                // Exit is ignored before a message loop runs, so leave before Application.Run.
+                return;
             }
 
             // Disposing the icon after Run returns takes it out of the notification area.
