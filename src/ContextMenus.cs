@@ -18,23 +18,23 @@ namespace RadioHubTrayApp
         {
             var menuStrip = new ContextMenuStrip();
 
-            var item = new ToolStripMenuItem();
-            item.Text = "Log";
-            item.Click += Log_Click;
-            item.Image = Properties.Resources.TextFile;
-            menuStrip.Items.Add(item);
+            var logItem = new ToolStripMenuItem();
+            logItem.Text = "Log";
+            logItem.Click += Log_Click;
+            logItem.Image = Properties.Resources.TextFile;
+            menuStrip.Items.Add(logItem);
 
-            var item2 = new ToolStripMenuItem();
-            item2.Text = "About";
-            item2.Click += About_Click;
-            item2.Image = Properties.Resources.TextFile;
-            menuStrip.Items.Add(item2);
+            var aboutItem = new ToolStripMenuItem();
+            aboutItem.Text = "About";
+            aboutItem.Click += About_Click;
+            aboutItem.Image = Properties.Resources.TextFile;
+            menuStrip.Items.Add(aboutItem);
 
-            var item3 = new ToolStripMenuItem();
-            item3.Text = "Exit";
-            item3.Click += Exit_Click;
-            item3.Image = Properties.Resources.Exit;
-            menuStrip.Items.Add(item3);
+            var exitItem = new ToolStripMenuItem();
+            exitItem.Text = "Exit";
+            exitItem.Click += Exit_Click;
+            exitItem.Image = Properties.Resources.Exit;
+            menuStrip.Items.Add(exitItem);
 
             return menuStrip;
         }
